@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using Microsoft.Extensions.DependencyInjection;
 using BoruSatisProgrami.Services;
-using BoruSatisProgrami.Helpers;
+using BoruSatisProgrami.Services.Helpers;
 using BoruSatisProgrami.Services.Interfaces;
 using BoruSatisProgrami.Data;
 using BoruSatisProgrami.Windows;
@@ -50,7 +50,9 @@ namespace BoruSatisProgrami
             services.AddTransient<StockWindow>();
             services.AddTransient<ProductEditWindow>();
             services.AddTransient<ReportsWindow>();
-            services.AddTransient<ProductAnalysisWindow>();
+            // Built by a factory because its constructor takes the orders to analyse: all of them.
+            services.AddTransient<ProductAnalysisWindow>(provider =>
+                new ProductAnalysisWindow(Task.Run(() => provider.GetRequiredService<IOrderService>().GetAllOrdersAsync()).Result));
             services.AddTransient<AboutWindow>();
             services.AddTransient<OrderListWindow>();
             services.AddTransient<LicenseWindow>(provider =>
@@ -70,6 +72,8 @@ namespace BoruSatisProgrami
             if (!await licenseService.IsLicenseValidAsync())
             {
                 logService.LogWarning("Lisans geçersiz veya demo sürüm sona ermiş.");
+                // The licence window is the only window yet: closing it must not end the program.
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
                 // Created with new rather than resolved so the mandatory flag can be true, unlike
                 // the registered factory.
@@ -101,6 +105,7 @@ namespace BoruSatisProgrami
             // Ana pencereyi başlat
             var mainWindow = _serviceProvider.GetRequiredService<MainWindow>();
             mainWindow.Show();
+            ShutdownMode = ShutdownMode.OnLastWindowClose;
 
             // Otomatik yedeklemeyi başlat
             var backupService = _serviceProvider.GetRequiredService<IBackupService>();

@@ -424,7 +424,7 @@ namespace BoruSatisProgrami
                 var button = FindName($"QuickSaleButton{i}") as QuickSaleButton;
                 if (button != null)
                 {
-                    button.SetServices(_quickSaleButtonService, _productService, _settingsService, i);
+                    button.SetServices(_quickSaleButtonService, _productService, _settingsService, _logService, i);
                     button.ProductSelected += QuickSaleButton_ProductSelected;
                 }
             }
@@ -629,30 +629,29 @@ namespace BoruSatisProgrami
             try
             {
                 var grid = QuickSaleButtonsGrid;
-                // The "+" button is always the last child of the grid, so Count - 1 is the number
-                // of quick-sale buttons already present. With the 13 XAML buttons plus "+", the
-                // new button gets position 13. The XAML buttons are numbered from 1, so a position
-                // counted this way is one lower than a 1-based index.
-                int nextPosition = grid.Children.Count - 1;
+                // The "+" button is always the last child of the grid, so Count is the number of
+                // quick-sale buttons plus one: positions count from 1, so with the 13 XAML buttons
+                // plus "+" the new button gets position 14.
+                int nextPosition = grid.Children.Count;
 
-                // The grid has two columns. An even count means the last row is full, so one row
-                // is added before the new button goes in.
+                // The grid has two columns. An even count of children means every row is full, so
+                // one row is added before the new button goes in.
                 if (nextPosition % 2 == 0)
                 {
                     grid.Rows++;
                 }
 
                 var button = new QuickSaleButton();
-                button.SetServices(_quickSaleButtonService, _productService, _settingsService, nextPosition);
+                button.SetServices(_quickSaleButtonService, _productService, _settingsService, _logService, nextPosition);
                 button.ProductSelected += QuickSaleButton_ProductSelected;
 
                 // The "+" button is removed and added again so that it stays after the new button
-                // as the last child. The Count - 1 calculation above depends on that.
+                // as the last child. The Count calculation above depends on that.
                 grid.Children.Remove(sender as UIElement);
                 grid.Children.Add(button);
                 grid.Children.Add(sender as UIElement);
 
-                _logService?.LogInformation($"Yeni hızlı satış butonu eklendi. Pozisyon: {nextPosition}, Toplam: {nextPosition + 1}, Satır Sayısı: {grid.Rows}");
+                _logService?.LogInformation($"Yeni hızlı satış butonu eklendi. Pozisyon: {nextPosition}, Toplam: {nextPosition}, Satır Sayısı: {grid.Rows}");
             }
             catch (Exception ex)
             {

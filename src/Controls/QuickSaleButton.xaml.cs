@@ -20,10 +20,9 @@ namespace BoruSatisProgrami.Controls
     public partial class QuickSaleButton : UserControl
     {
         /// <summary>
-        /// Never assigned in this class, so every log call goes through ?. and is skipped; the same
-        /// null is passed on to the select and edit windows.
+        /// Set by SetServices and passed on to the select and edit windows.
         /// </summary>
-        private readonly ILogService _logService;
+        private ILogService _logService;
         private IQuickSaleButtonService _buttonService;
         private IProductService _productService;
         private ISettingsService _settingsService;
@@ -54,11 +53,13 @@ namespace BoruSatisProgrami.Controls
             IQuickSaleButtonService buttonService,
             IProductService productService,
             ISettingsService settingsService,
+            ILogService logService,
             int position)
         {
             _buttonService = buttonService;
             _productService = productService;
             _settingsService = settingsService;
+            _logService = logService;
             _position = position;
             // The Card is the UserControl's content in the XAML; the display code uses _card
             // without a null check.

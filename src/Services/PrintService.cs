@@ -27,7 +27,7 @@ namespace BoruSatisProgrami.Services
             try
             {
                 // Ayarları al
-                var settings = await _settingsService.GetPrinterSettingsAsync();
+                (string printerName, string barcodeType, int barcodeHeight, string paperSize, bool showBrand, bool showName, bool showPrice, string defaultCurrency) settings = await _settingsService.GetPrinterSettingsAsync();
                 // Both the printer and paper checks below run before anything is drawn, so a
                 // missing or uninstalled printer fails before any page is sent.
                 var printDoc = new PrintDocument();
@@ -348,7 +348,7 @@ namespace BoruSatisProgrami.Services
             try
             {
                 // Ayarları al
-                var settings = await _settingsService.GetPrinterSettingsAsync();
+                (string printerName, string barcodeType, int barcodeHeight, string paperSize, bool showBrand, bool showName, bool showPrice, string defaultCurrency) settings = await _settingsService.GetPrinterSettingsAsync();
                 var printDoc = new PrintDocument();
 
                 // Yazıcı kontrolü

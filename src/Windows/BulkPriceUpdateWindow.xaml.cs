@@ -61,7 +61,7 @@ namespace BoruSatisProgrami.Windows
 
                 if (result == MessageBoxResult.Yes)
                 {
-                    var products = await _productService.GetAllProductsAsync();
+                    var products = await _productService.GetAllProductsWithoutLimitAsync();
                     var updatedCount = 0;
                     // One rate is fetched before the loop so every product is converted at the
                     // same rate.

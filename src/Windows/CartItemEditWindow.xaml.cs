@@ -190,7 +190,7 @@ namespace BoruSatisProgrami.Windows
                     if (_settingsService != null)
                     {
                         var roundingSettings = await _settingsService.GetRoundingSettingsAsync();
-                        if (roundingSettings.Enabled)
+                        if (roundingSettings.UseRounding)
                         {
                             // Rounding applies to the TL price, and the USD price is then derived
                             // from the rounded TL value.
@@ -256,7 +256,7 @@ namespace BoruSatisProgrami.Windows
                     if (_settingsService != null)
                     {
                         var roundingSettings = await _settingsService.GetRoundingSettingsAsync();
-                        if (roundingSettings.Enabled)
+                        if (roundingSettings.UseRounding)
                         {
                             // Only TL is rounded here and USD keeps the typed value, so the two
                             // can differ slightly from an exact conversion.

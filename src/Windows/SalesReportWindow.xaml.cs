@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using BoruSatisProgrami.Services;
 using BoruSatisProgrami.Models;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using BoruSatisProgrami.Data;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

@@ -158,7 +158,7 @@ namespace BoruSatisProgrami.Windows
                 // As with barcode type, a stored currency with no matching item leaves the combo
                 // box empty.
                 PriceCurrencyComboBox.SelectedItem = PriceCurrencyComboBox.Items.Cast<ComboBoxItem>()
-                    .FirstOrDefault(item => item.Content.ToString() == printerSettings.Currency);
+                    .FirstOrDefault(item => item.Content.ToString() == printerSettings.PriceCurrency);
 
                 // Yedekleme ayarları
                 var backupSettings = await _settingsService.GetBackupSettingsAsync();
