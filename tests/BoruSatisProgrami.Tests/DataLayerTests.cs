@@ -11,7 +11,7 @@ namespace BoruSatisProgrami.Tests;
 public class DataLayerTests : AppTestBase
 {
     [Fact]
-    public async Task Start_BuildsEveryServiceOnANewDatabaseInTheAppDataFolder()
+    public async Task Start_CreatesTheDatabaseAndLogsInTheAppDataFolderInTrial()
     {
         Assert.True(await Get<ILicenseService>().IsLicenseValidAsync());
         await Get<IBackupService>().StartAutoBackupAsync();
