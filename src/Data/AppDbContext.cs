@@ -24,6 +24,35 @@ namespace BoruSatisProgrami.Data
             }
         }
 
+        /// <summary>
+        /// A stored setting's text (or the licence key), null when it was never written.
+        /// </summary>
+        public async Task<string> GetSettingAsync(string key)
+        {
+            return (await Settings.FindAsync(key))?.Value;
+        }
+
+        /// <summary>
+        /// Writes the given settings, adding the ones not stored yet, in one save.
+        /// </summary>
+        public async Task SaveSettingsAsync(params (string Key, string Value)[] settings)
+        {
+            foreach (var (key, value) in settings)
+            {
+                var setting = await Settings.FindAsync(key);
+                if (setting == null)
+                {
+                    Settings.Add(new AppSetting { Key = key, Value = value });
+                }
+                else
+                {
+                    setting.Value = value;
+                }
+            }
+
+            await SaveChangesAsync();
+        }
+
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             optionsBuilder.UseSqlite($"Data Source={AppDataHelper.GetDatabasePath()}");

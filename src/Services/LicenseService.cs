@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using BoruSatisProgrami.Data;
-using BoruSatisProgrami.Models;
 using Microsoft.EntityFrameworkCore;
 
 namespace BoruSatisProgrami.Services
@@ -65,23 +64,13 @@ namespace BoruSatisProgrami.Services
 
         public async Task SaveLicenseKeyAsync(string licenseKey)
         {
-            var setting = await _context.Settings.FindAsync(LicenseKeySetting);
-            if (setting == null)
-            {
-                _context.Settings.Add(new AppSetting { Key = LicenseKeySetting, Value = licenseKey });
-            }
-            else
-            {
-                setting.Value = licenseKey;
-            }
-
-            await _context.SaveChangesAsync();
+            await _context.SaveSettingsAsync((LicenseKeySetting, licenseKey));
             _logService.LogInformation("Lisans anahtarı kaydedildi.");
         }
 
         public async Task<string> GetLicenseKeyAsync()
         {
-            return (await _context.Settings.FindAsync(LicenseKeySetting))?.Value;
+            return await _context.GetSettingAsync(LicenseKeySetting);
         }
 
         public async Task<bool> HasLicenseKeyAsync()

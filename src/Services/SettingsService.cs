@@ -1,8 +1,8 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using BoruSatisProgrami.Data;
-using BoruSatisProgrami.Models;
 
 namespace BoruSatisProgrami.Services
 {
@@ -21,27 +21,18 @@ namespace BoruSatisProgrami.Services
             _logService = logService;
         }
 
-        private async Task<string> GetAsync(string key, string defaultValue)
-        {
-            var setting = await _context.Settings.FindAsync(key);
-            return setting?.Value ?? defaultValue;
-        }
+        private async Task<string> GetAsync(string key, string defaultValue) =>
+            await _context.GetSettingAsync(key) ?? defaultValue;
 
-        private async Task SetAsync(string key, object value)
-        {
-            var text = Convert.ToString(value, CultureInfo.InvariantCulture);
-            var setting = await _context.Settings.FindAsync(key);
-            if (setting == null)
-            {
-                _context.Settings.Add(new AppSetting { Key = key, Value = text });
-            }
-            else
-            {
-                setting.Value = text;
-            }
+        private Task SetAsync(string key, object value) => SetAsync((key, value));
 
-            await _context.SaveChangesAsync();
-            _logService.LogInformation($"Ayar kaydedildi: {key}");
+        /// <summary>
+        /// Writes the values as invariant text in one save.
+        /// </summary>
+        private async Task SetAsync(params (string Key, object Value)[] values)
+        {
+            await _context.SaveSettingsAsync(values.Select(v => (v.Key, Convert.ToString(v.Value, CultureInfo.InvariantCulture))).ToArray());
+            _logService.LogInformation($"Ayar kaydedildi: {string.Join(", ", values.Select(v => v.Key))}");
         }
 
         private async Task<bool> GetBoolAsync(string key, bool defaultValue) =>
@@ -54,11 +45,8 @@ namespace BoruSatisProgrami.Services
         public async Task<decimal> GetExchangeRateAsync() =>
             decimal.Parse(await GetAsync("ExchangeRate", "1"), CultureInfo.InvariantCulture);
 
-        public async Task UpdateExchangeRateAsync(decimal rate)
-        {
-            await SetAsync("ExchangeRate", rate);
-            await SetAsync("LastExchangeRateUpdate", DateTime.Now.ToString("o"));
-        }
+        public Task UpdateExchangeRateAsync(decimal rate) =>
+            SetAsync(("ExchangeRate", rate), ("LastExchangeRateUpdate", DateTime.Now.ToString("o")));
 
         public Task<bool> GetUseManualExchangeRateAsync() => GetBoolAsync("UseManualExchangeRate", false);
 
@@ -74,21 +62,15 @@ namespace BoruSatisProgrami.Services
         public async Task<(bool ShowPrice, bool ShowStock)> GetSettingsAsync() =>
             (await GetBoolAsync("QuickSaleShowPrice", true), await GetBoolAsync("QuickSaleShowStock", true));
 
-        public async Task UpdateQuickSaleSettingsAsync(bool showPrice, bool showStock)
-        {
-            await SetAsync("QuickSaleShowPrice", showPrice);
-            await SetAsync("QuickSaleShowStock", showStock);
-        }
+        public Task UpdateQuickSaleSettingsAsync(bool showPrice, bool showStock) =>
+            SetAsync(("QuickSaleShowPrice", showPrice), ("QuickSaleShowStock", showStock));
 
         // Yuvarlama ayarları: off until the user turns it on.
         public async Task<(bool UseRounding, int RoundingType)> GetRoundingSettingsAsync() =>
             (await GetBoolAsync("UseRounding", false), await GetIntAsync("RoundingType", 5));
 
-        public async Task UpdateRoundingSettingsAsync(bool useRounding, int roundingType)
-        {
-            await SetAsync("UseRounding", useRounding);
-            await SetAsync("RoundingType", roundingType);
-        }
+        public Task UpdateRoundingSettingsAsync(bool useRounding, int roundingType) =>
+            SetAsync(("UseRounding", useRounding), ("RoundingType", roundingType));
 
         // FreeCurrency API ayarları
         public Task<string> GetFreeCurrencyApiKeyAsync() => GetAsync("FreeCurrencyApiKey", string.Empty);
@@ -122,17 +104,16 @@ namespace BoruSatisProgrami.Services
 
         public Task UpdatePriceCurrencyAsync(string currency) => SetAsync("PriceCurrency", currency);
 
-        public async Task UpdatePrinterSettingsAsync((string PrinterName, string BarcodeType, int BarcodeSize, string PaperSize, bool ShowBrand, bool ShowProductName, bool ShowPrice, string PriceCurrency) settings)
-        {
-            await UpdatePrinterNameAsync(settings.PrinterName);
-            await UpdateBarcodeTypeAsync(settings.BarcodeType);
-            await UpdateBarcodeSizeAsync(settings.BarcodeSize);
-            await UpdatePaperSizeAsync(settings.PaperSize);
-            await UpdateShowBrandAsync(settings.ShowBrand);
-            await UpdateShowProductNameAsync(settings.ShowProductName);
-            await UpdateShowPriceAsync(settings.ShowPrice);
-            await UpdatePriceCurrencyAsync(settings.PriceCurrency);
-        }
+        public Task UpdatePrinterSettingsAsync((string PrinterName, string BarcodeType, int BarcodeSize, string PaperSize, bool ShowBrand, bool ShowProductName, bool ShowPrice, string PriceCurrency) settings) =>
+            SetAsync(
+                ("PrinterName", settings.PrinterName),
+                ("BarcodeType", settings.BarcodeType),
+                ("BarcodeSize", settings.BarcodeSize),
+                ("PaperSize", settings.PaperSize),
+                ("ShowBrand", settings.ShowBrand),
+                ("ShowProductName", settings.ShowProductName),
+                ("ShowPrice", settings.ShowPrice),
+                ("PriceCurrency", settings.PriceCurrency));
 
         // Yedekleme ayarları: no backup happens without a path.
         public async Task<(bool UseAutoBackup, string BackupPath)> GetBackupSettingsAsync() =>
