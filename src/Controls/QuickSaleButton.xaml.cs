@@ -195,10 +195,10 @@ namespace BoruSatisProgrami.Controls
         }
 
         /// <summary>
-        /// Only an assigned tile can be edited. The dialog's values are copied in, then saved with
-        /// the current product id.
+        /// Only an assigned tile can be edited. The dialog has already saved or cleared the config;
+        /// the tile takes its product (none after Temizle) and its values.
         /// </summary>
-        private async void EditQuickSaleButton_Click(object sender, RoutedEventArgs e)
+        private void EditQuickSaleButton_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -213,19 +213,10 @@ namespace BoruSatisProgrami.Controls
                     editWindow.Owner = Window.GetWindow(this);
                     if (editWindow.ShowDialog() == true)
                     {
+                        _product = editWindow.SelectedProduct;
                         _showPrice = editWindow.ShowPrice;
                         _showStock = editWindow.ShowStock;
-                        _customName = editWindow.CustomName;
-
-                        var config = new QuickSaleButtonConfig
-                        {
-                            Position = _position,
-                            ProductId = _product.Id,
-                            CustomName = _customName,
-                            ShowPrice = _showPrice,
-                            ShowStock = _showStock
-                        };
-                        await _buttonService.SaveButtonConfigAsync(config);
+                        _customName = _product == null ? null : editWindow.CustomName;
                         UpdateButtonDisplay();
                     }
                 }

@@ -26,7 +26,7 @@ namespace BoruSatisProgrami.Windows
         private readonly ILicenseService _licenseService;
         private readonly Product _product;
         /// <summary>
-        /// Fetched on the first conversion between TL and USD.
+        /// Fetched as the window opens; fetched again at a conversion if that failed.
         /// </summary>
         private decimal _exchangeRate;
         private bool _isUpdatingPrice;
@@ -49,6 +49,7 @@ namespace BoruSatisProgrami.Windows
             _printService = printService;
             _licenseService = licenseService;
             _product = product;
+            _ = LoadExchangeRateAsync();
 
             if (product == null)
             {
@@ -115,17 +116,11 @@ namespace BoruSatisProgrami.Windows
             _isUpdatingPrice = true;
             try
             {
-                if (_exchangeRate <= 0)
+                if (_exchangeRate <= 0 && !await LoadExchangeRateAsync())
                 {
-                    var rateResult = await _exchangeRateService.GetCurrentExchangeRateAsync();
-                    if (!rateResult.IsSuccess)
-                    {
-                        _logService.LogWarning($"Döviz kuru yüklenemedi: {rateResult.ErrorMessage}");
-                        MessageBox.Show("Döviz kuru alınamadı! Fiyatı iki para biriminde de girin.", "Uyarı",
-                            MessageBoxButton.OK, MessageBoxImage.Warning);
-                        return;
-                    }
-                    _exchangeRate = rateResult.Rate;
+                    MessageBox.Show("Döviz kuru alınamadı! Fiyatı iki para biriminde de girin.", "Uyarı",
+                        MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
                 }
 
                 if (sourceIsTL)
@@ -152,6 +147,24 @@ namespace BoruSatisProgrami.Windows
             {
                 _isUpdatingPrice = false;
             }
+        }
+
+        /// <summary>
+        /// Started as the window opens, the way the cart editor loads its rate, so that a
+        /// conversion at LostFocus needs no request and is done before a click on Kaydet is handled.
+        /// </summary>
+        private async Task<bool> LoadExchangeRateAsync()
+        {
+            var rateResult = await _exchangeRateService.GetCurrentExchangeRateAsync();
+            if (rateResult.IsSuccess)
+            {
+                _exchangeRate = rateResult.Rate;
+            }
+            else
+            {
+                _logService.LogWarning($"Döviz kuru yüklenemedi: {rateResult.ErrorMessage}");
+            }
+            return rateResult.IsSuccess;
         }
 
         private async Task<decimal> RoundSalePriceAsync(decimal price)

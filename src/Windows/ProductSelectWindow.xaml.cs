@@ -36,7 +36,7 @@ namespace BoruSatisProgrami.Windows
         {
             try
             {
-                var products = await _productService.GetAllProductsAsync();
+                var products = await _productService.GetAllProductsWithoutLimitAsync();
                 _products.Clear();
                 foreach (var product in products)
                 {

@@ -207,8 +207,9 @@ namespace BoruSatisProgrami.Windows
                 if (result == MessageBoxResult.Yes)
                 {
                     await _buttonService.ClearButtonConfigAsync(_position);
-                    // Reports true just as Save does, so the caller cannot tell a clear from a
-                    // save by DialogResult alone.
+                    // Reports true just as Save does; the cleared SelectedProduct tells the
+                    // caller that the tile is empty now.
+                    SelectedProduct = null;
                     DialogResult = true;
                     Close();
                 }

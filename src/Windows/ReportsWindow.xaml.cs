@@ -45,7 +45,6 @@ namespace BoruSatisProgrami.Windows
                     throw new InvalidOperationException("XAML kontrolleri başlatılamadı.");
                 }
 
-                InitializeDates();
                 TotalQuantityText.Text = "0";
                 TotalTaxText.Text = "0.00 TL";
                 TotalTLText.Text = "0.00 TL";
@@ -60,6 +59,9 @@ namespace BoruSatisProgrami.Windows
                 CreditSaleTotalTLText.Text = "0.00 TL";
                 CreditSaleTotalUSDText.Text = "0.00 USD";
                 SalesDataGrid.ItemsSource = null;
+                // Last, after the zeros: its period selection loads today's report, which runs to
+                // its end before InitializeDates returns.
+                InitializeDates();
                 _logService.LogInformation("ReportsWindow başarıyla başlatıldı.");
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Drawing.Printing;
+using System.Globalization;
 using System.Windows.Media;
 using BoruSatisProgrami.Services;
 using MahApps.Metro.Controls;
@@ -34,11 +35,11 @@ namespace BoruSatisProgrami.Windows
             _exchangeRateService = exchangeRateService;
             _licenseService = licenseService;
             
-            // LoadSettings is async void, so it returns at its first await and LoadPrinters and
-            // LoadLicenseInfo run before the settings have finished loading. Its later steps then
-            // override what LoadPrinters selected.
-            LoadSettings();
+            // The printer list comes first: LoadSettings runs to its end before it returns (the
+            // database answers at once), selects the stored printer last and then clears
+            // _isInitializing, so the default printer is never saved over the stored one.
             LoadPrinters();
+            LoadSettings();
             LoadLicenseInfo();
         }
 
@@ -269,7 +270,7 @@ namespace BoruSatisProgrami.Windows
             
             // This only corrects zero or negative values on screen and never saves. Text that does
             // not parse is left alone until the update button checks it.
-            if (decimal.TryParse(ExchangeRateTextBox.Text.Replace(',', '.'), out decimal rate))
+            if (decimal.TryParse(ExchangeRateTextBox.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal rate))
             {
                 // Negatif veya sıfır değerlere izin verme
                 if (rate <= 0)
@@ -290,7 +291,7 @@ namespace BoruSatisProgrami.Windows
             {
                 // This handler has no _isInitializing guard because it only runs on a click. It
                 // saves through the exchange-rate service rather than the settings service.
-                if (!decimal.TryParse(ExchangeRateTextBox.Text.Replace(',', '.'), out decimal rate))
+                if (!decimal.TryParse(ExchangeRateTextBox.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal rate))
                 {
                     MessageBox.Show("Lütfen geçerli bir kur değeri girin!", "Uyarı", 
                         MessageBoxButton.OK, MessageBoxImage.Warning);
