@@ -98,8 +98,16 @@ namespace BoruSatisProgrami.Services
                 // Program başladığında otomatik yedek al
                 if (useAutoBackup && !string.IsNullOrEmpty(backupPath))
                 {
-                    await CreateBackupAsync();
-                    _logService.LogInformation("Program başlangıcında otomatik yedek alındı");
+                    try
+                    {
+                        await CreateBackupAsync();
+                        _logService.LogInformation("Program başlangıcında otomatik yedek alındı");
+                    }
+                    catch (Exception)
+                    {
+                        // CreateBackupAsync has logged the error; the daily timer below is still
+                        // set up.
+                    }
                 }
 
                 // Eğer zaten çalışıyorsa, işlemi sonlandır

@@ -160,11 +160,11 @@ namespace BoruSatisProgrami.Services
         {
             try
             {
-                // Unlike the list query above, this compares full timestamps. An endDate of
-                // midnight excludes later orders on that day. The tax total below uses the same
-                // rule.
+                // Like the list query above, this compares calendar dates, so both ends are
+                // whole days and the total matches the listed orders. The tax total below uses the
+                // same rule.
                 return await _context.Orders
-                    .Where(o => o.Date >= startDate && o.Date <= endDate)
+                    .Where(o => o.Date.Date >= startDate.Date && o.Date.Date <= endDate.Date)
                     .SumAsync(o => o.TotalAmount);
             }
             catch (Exception ex)
@@ -179,7 +179,7 @@ namespace BoruSatisProgrami.Services
             try
             {
                 return await _context.Orders
-                    .Where(o => o.Date >= startDate && o.Date <= endDate)
+                    .Where(o => o.Date.Date >= startDate.Date && o.Date.Date <= endDate.Date)
                     .SumAsync(o => o.TotalTax);
             }
             catch (Exception ex)

@@ -79,8 +79,8 @@ namespace BoruSatisProgrami.Services
                         // Termal etiket için sabit kağıt boyutları
                         int width = 302; // Varsayılan 80mm genişlik (302 pixel)
                         // Width and height are in hundredths of an inch, the unit PaperSize uses.
-                        // The 500 height stays in effect for every size except the 80mm case with
-                        // a matching printer name.
+                        // The 500 height stays in effect for every size except 80mm, whose label is
+                        // 43mm high.
                         int height = 500;
                         
                         // Belirtilen kağıt boyutuna göre genişliği ayarla
@@ -116,6 +116,7 @@ namespace BoruSatisProgrami.Services
                                 {
                                     // Genel termal etiket yazıcıları için
                                     width = 302;  // Standart etiket 80mm genişlik (302 pixel)
+                                    height = 172; // 43mm yükseklik
                                     _logService.LogInformation("Standart 80mm kağıt boyutu ayarlandı, genişlik: 302 pixel");
                                 }
                                 break;
@@ -139,13 +140,13 @@ namespace BoruSatisProgrami.Services
                         _logService.LogInformation($"Kağıt boyutu ayarlanıyor: Genişlik={width}, Yükseklik={height}");
                         
                         // Her durumda özel kağıt boyutu kullan
-                        printDoc.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
+                        printDoc.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
                         
                         // TM-20II için özel ayarlar
                         if (settings.printerName.Contains("TM-20II") && settings.paperSize == "80mm")
                         {
                             _logService.LogInformation("Epson TM-20II yazıcı için özel ayarlar yapılıyor");
-                            printDoc.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
+                            printDoc.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
                             _logService.LogInformation("TM-20II için özel kağıt boyutu ayarlandı: width=" + width + ", height=" + height);
                         }
                     }
@@ -185,7 +186,7 @@ namespace BoruSatisProgrami.Services
                         };
                         // Write encodes the value as CODE_128 and throws if it cannot. That
                         // exception is logged and rethrown below.
-                        var barcodeImage = barcodeWriter.Write(barcode);
+                        using var barcodeImage = barcodeWriter.Write(barcode);
 
                         // Kağıt boyutuna göre barkod yerleşimini optimize et
                         int startX = 10;
@@ -217,12 +218,6 @@ namespace BoruSatisProgrami.Services
                                 
                                 // Barkod yüksekliğini ayarla
                                 settings.barcodeHeight = 80;
-                                
-                                // Etiket boyutlarını burada da ayarla
-                                printDoc.DefaultPageSettings.PaperSize.Height = 172; // 43mm yükseklik
-                                printDoc.PrinterSettings.DefaultPageSettings.PaperSize.Height = 172;
-                                printDoc.PrinterSettings.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
-                                printDoc.PrinterSettings.DefaultPageSettings.Landscape = false;
                                 
                                 // Epson TM-20II için özel ayarlar
                                 var printerSettings = printDoc.PrinterSettings;
@@ -384,7 +379,8 @@ namespace BoruSatisProgrami.Services
                         // Termal etiketler için genişlik değeri
                         int width = 302; // Varsayılan 80mm genişlik (302 pixel)
                         // The page size rules match the product label, except that an unlisted
-                        // paperSize keeps 302x500 silently, with no warning.
+                        // paperSize keeps 302x500 silently, with no warning, and that on 80mm paper
+                        // only the TM-20II gets the 43mm label height.
                         int height = 500;
                         
                         switch (settings.paperSize)
@@ -426,12 +422,12 @@ namespace BoruSatisProgrami.Services
                         printDoc.DefaultPageSettings.Landscape = false;
                         
                         // Her durumda özel kağıt boyutu kullan
-                        printDoc.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
+                        printDoc.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
                         
                         // TM-20II için özel ayarlar
                         if (settings.printerName.Contains("TM-20II") && settings.paperSize == "80mm")
                         {
-                            printDoc.PrinterSettings.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
+                            printDoc.DefaultPageSettings.PaperSize = new PaperSize("Custom", width, height);
                         }
                     }
                     catch (Exception ex)
@@ -460,7 +456,7 @@ namespace BoruSatisProgrami.Services
                                 PureBarcode = true
                             }
                         };
-                        var barcodeImage = barcodeWriter.Write(testBarcode);
+                        using var barcodeImage = barcodeWriter.Write(testBarcode);
 
                         // Kağıt boyutuna göre barkod yerleşimini optimize et
                         int startX = 0;

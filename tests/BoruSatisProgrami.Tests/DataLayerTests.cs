@@ -113,6 +113,11 @@ public class DataLayerTests : AppTestBase
         Assert.Equal(65m, saved.TotalTax);
         Assert.Equal(new[] { 7, 3 }, saved.Items.OrderBy(i => i.ProductId).Select(i => i.Product.CurrentStock));
         Assert.Single(await Get<IOrderService>().GetAllOrdersAsync());
+
+        // A day asked for with midnight dates, as for the order list: the totals hold that day's sale.
+        Assert.Single(await Get<IOrderService>().GetOrdersByDateRangeAsync(DateTime.Today, DateTime.Today));
+        Assert.Equal(390m, await Get<IOrderService>().GetTotalSalesByDateRangeAsync(DateTime.Today, DateTime.Today));
+        Assert.Equal(65m, await Get<IOrderService>().GetTotalTaxByDateRangeAsync(DateTime.Today, DateTime.Today));
     }
 
     [Fact]
@@ -154,5 +159,14 @@ public class DataLayerTests : AppTestBase
         using var command = connection.CreateCommand();
         command.CommandText = "SELECT COUNT(*) FROM Products";
         Assert.Equal(1L, (long)command.ExecuteScalar());
+
+        // A start whose backup fails (the folder is a file here) still sets up the midnight backups.
+        var unreachable = Path.Combine(DataFolder, "Dosya");
+        File.WriteAllText(unreachable, "");
+        await settings.UpdateBackupPathAsync(unreachable);
+        await Get<IBackupService>().StartAutoBackupAsync();
+        await Get<IBackupService>().StopAutoBackupAsync();
+        var logs = string.Concat(Directory.GetFiles(Path.Combine(DataFolder, "BoruSatisProgrami", "Logs"), "app_log_*.txt").Select(File.ReadAllText));
+        Assert.Equal(2, logs.Split("Otomatik yedekleme zamanlayıcısı durduruldu").Length - 1);
     }
 }
