@@ -66,7 +66,7 @@ namespace BoruSatisProgrami.Windows
             try
             {
                 // The caller's Product instance is changed in place before saving, so the caller
-                // sees the new stock through its own reference.
+                // sees the new stock through its own reference; a failed save takes it back.
                 _product.CurrentStock += amount;
                 await _productService.UpdateProductAsync(_product);
                 // DialogResult tells the ShowDialog caller that stock was actually saved; Cancel
@@ -76,6 +76,7 @@ namespace BoruSatisProgrami.Windows
             }
             catch (Exception ex)
             {
+                _product.CurrentStock -= amount;
                 MessageBox.Show($"Stok güncellenirken bir hata oluştu: {ex.Message}", "Hata", 
                     MessageBoxButton.OK, MessageBoxImage.Error);
             }

@@ -46,8 +46,9 @@ namespace BoruSatisProgrami.Windows
                 }
 
                 // The comma is turned into a dot and parsed invariantly, so "-12,5" reads as -12.5
-                // whatever the machine culture is.
-                if (!decimal.TryParse(PercentageTextBox.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal percentage))
+                // whatever the machine culture is. -100 or lower would make every price zero or
+                // negative.
+                if (!decimal.TryParse(PercentageTextBox.Text.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal percentage) || percentage <= -100)
                 {
                     MessageBox.Show("Geçerli bir sayı girin.", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;

@@ -18,6 +18,12 @@ namespace BoruSatisProgrami.Windows
         private readonly IExchangeRateService _exchangeRateService;
         private decimal _exchangeRate;
         /// <summary>
+        /// The item's and its product's prices as the window found them; they are put back when
+        /// the window closes without Kaydet.
+        /// </summary>
+        private readonly decimal _originalUnitPrice;
+        private readonly decimal _originalSalePriceUSD;
+        /// <summary>
         /// Blocks the LostFocus handlers from running again while one is awaiting the rate or the
         /// settings.
         /// </summary>
@@ -36,12 +42,14 @@ namespace BoruSatisProgrami.Windows
         {
             try
             {
-                // This throw is inside the try, so a null item shows the error box and closes the
-                // window instead of reaching the caller.
+                // This throw is inside the try, so a null item shows the error box and the window
+                // closes as soon as the caller shows it, instead of the error reaching the caller.
                 if (cartItem == null)
                     throw new ArgumentNullException(nameof(cartItem));
 
                 InitializeComponent();
+                _originalUnitPrice = cartItem.UnitPrice;
+                _originalSalePriceUSD = cartItem.Product.SalePriceUSD;
                 _cartItem = cartItem;
                 _settingsService = settingsService;
                 _logService = logService;
@@ -69,13 +77,26 @@ namespace BoruSatisProgrami.Windows
                 _logService?.LogError($"CartItemEditWindow oluşturulurken hata: {ex.Message}");
                 MessageBox.Show("Pencere açılırken bir hata oluştu!", "Hata",
                     MessageBoxButton.OK, MessageBoxImage.Error);
-                Close();
+                // A window closed before it is shown makes the caller's ShowDialog throw.
+                Loaded += (sender, e) => Close();
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // _cartItem stays null when the item or its product was missing.
+            if (DialogResult != true && _cartItem != null)
+            {
+                _cartItem.UnitPrice = _originalUnitPrice;
+                _cartItem.Product.SalePriceUSD = _originalSalePriceUSD;
+            }
+            base.OnClosed(e);
         }
 
         /// <summary>
         /// Re-derives USD from the TL text once the rate is known; for example, 345,00 / 30 gives
-        /// 11,50. Both the item price and the product's USD price are overwritten.
+        /// 11,50. Both the item price and the product's USD price are overwritten until the window
+        /// closes without Kaydet.
         /// </summary>
         private void UpdatePrices()
         {
@@ -157,8 +178,9 @@ namespace BoruSatisProgrami.Windows
             if (_isUpdatingPrice)
                 return;
 
-            // Dots are turned into commas so that "12.5" is read as 12,5 under tr-TR.
-            if (decimal.TryParse(SalePriceTLTextBox.Text.Replace(".", ","), 
+            // Dots are turned into commas so that "12.5" is read as 12,5 under tr-TR. A text that
+            // already has a comma keeps its dots as group separators, as in "1.234,50".
+            if (decimal.TryParse(SalePriceTLTextBox.Text.Contains(',') ? SalePriceTLTextBox.Text : SalePriceTLTextBox.Text.Replace(".", ","), 
                 NumberStyles.Any, _culture, out decimal tlPrice))
             {
                 // The flag is set before the first await, so a focus change during the await
@@ -227,7 +249,7 @@ namespace BoruSatisProgrami.Windows
             if (_isUpdatingPrice)
                 return;
 
-            if (decimal.TryParse(SalePriceUSDTextBox.Text.Replace(".", ","), 
+            if (decimal.TryParse(SalePriceUSDTextBox.Text.Contains(',') ? SalePriceUSDTextBox.Text : SalePriceUSDTextBox.Text.Replace(".", ","), 
                 NumberStyles.Any, _culture, out decimal usdPrice))
             {
                 _isUpdatingPrice = true;

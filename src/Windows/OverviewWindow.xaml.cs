@@ -52,11 +52,12 @@ namespace BoruSatisProgrami.Windows
             MonthlyTotalOrdersText.Text = totalOrders.ToString();
 
             // Günlük ortalama ve diğer istatistikler
-            var days = (orders.Max(o => o.Date) - orders.Min(o => o.Date)).Days + 1;
+            var days = (orders.Max(o => o.Date).Date - orders.Min(o => o.Date).Date).Days + 1;
             var dailyAverage = totalSales / days;
             var averageOrderAmount = totalSales / totalOrders;
-            // The margin is profit as a percentage of sales: 250 of 1000 TL gives 25.
-            var profitMargin = (totalProfit / totalSales) * 100;
+            // The margin is profit as a percentage of sales: 250 of 1000 TL gives 25. Orders that
+            // sold nothing give 0.
+            var profitMargin = totalSales == 0 ? 0 : (totalProfit / totalSales) * 100;
 
             DailyAverageSalesText.Text = $"{dailyAverage:N2} TL";
             AverageOrderAmountText.Text = $"{averageOrderAmount:N2} TL";

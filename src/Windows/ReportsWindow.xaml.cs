@@ -214,12 +214,11 @@ namespace BoruSatisProgrami.Windows
                     .Where(o => o.Date >= _startDate && o.Date <= _endDate)
                     .ToListAsync();
 
-                // When no order falls in the range, the method stops here after the message, so
-                // the labels and the grid keep whatever they last showed.
+                // When no order falls in the range, the message is shown and the code below still
+                // runs, so the labels show zeros and the grid is empty.
                 if (!sales.Any())
                 {
                     System.Windows.MessageBox.Show("Seçilen tarih aralığında satış kaydı bulunamadı.", "Bilgi", MessageBoxButton.OK, MessageBoxImage.Information);
-                    return;
                 }
 
                 int totalQuantity = sales.Sum(o => o.Items.Sum(i => i.Quantity));
@@ -289,8 +288,7 @@ namespace BoruSatisProgrami.Windows
             }
             finally
             {
-                // The finally block also runs on the early return for an empty result, so the ring
-                // is always switched off.
+                // The finally block also runs after an error, so the ring is always switched off.
                 LoadingIndicator.IsActive = false; // Disable loading
             }
         }

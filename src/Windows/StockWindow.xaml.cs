@@ -333,8 +333,7 @@ namespace BoruSatisProgrami.Windows
         }
 
         /// <summary>
-        /// Replaces the grid contents with the given list but does not recompute the totals, so the
-        /// footer still shows the previous view's figures.
+        /// Replaces the grid contents with the given list, and the totals follow the new rows.
         /// </summary>
         public void ShowSimilarProducts(List<Product> similarProducts)
         {
@@ -343,6 +342,7 @@ namespace BoruSatisProgrami.Windows
             {
                 _products.Add(product);
             }
+            UpdateTotalInformation();
             this.Title = "Benzer Ürünler";
         }
 
