@@ -307,9 +307,11 @@ namespace BoruSatisProgrami
             try
             {
                 // The order is saved first and stock is reduced after it, one product at a time.
-                // If a stock update fails, the order is already saved, earlier decrements stay
-                // applied, and the cart is not cleared.
+                // The cart is cleared as soon as the order is saved, so a failed stock update
+                // (earlier decrements stay applied) cannot lead to the same sale being saved again.
                 await _orderService.CreateOrderAsync(order);
+                _cartItems.Clear();
+                UpdateTotalAmount();
                 
                 foreach (var item in order.Items)
                 {
@@ -318,10 +320,6 @@ namespace BoruSatisProgrami
                     await _productService.UpdateStockAsync(item.ProductId, -item.Quantity);
                 }
 
-                // The cart is cleared and the totals reset only after every stock update has
-                // succeeded.
-                _cartItems.Clear();
-                UpdateTotalAmount();
                 MessageBox.Show($"{paymentMethodText} ile satış başarıyla tamamlandı!", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             catch (Exception ex)
@@ -524,9 +522,8 @@ namespace BoruSatisProgrami
         {
             if (sender is TextBox textBox)
             {
-                // The item to change is taken from the grid's selection, not from the TextBox's
-                // DataContext.
-                var cartItem = CartItemsDataGrid.SelectedItem as CartItem;
+                // The item to change is the TextBox's own row, whichever row is selected.
+                var cartItem = textBox.DataContext as CartItem;
                 if (cartItem != null)
                 {
                     // Non-numeric input or a value of zero or less puts the text back to the

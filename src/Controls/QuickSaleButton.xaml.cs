@@ -142,31 +142,26 @@ namespace BoruSatisProgrami.Controls
         /// stock, not the values loaded at startup. If the product no longer exists nothing is
         /// raised.
         /// </summary>
-        private void Button_Click(object sender, MouseButtonEventArgs e)
+        private async void Button_Click(object sender, MouseButtonEventArgs e)
         {
             if (_product != null)
             {
                 // Ürün seçildiğinde, _product'ı yeniden yükle
-                _ = Task.Run(async () =>
+                // This runs on the UI thread, like every other change to the tile.
+                try
                 {
-                    try
+                    var productRefreshed = await _productService.GetProductByIdAsync(_product.Id);
+                    if (productRefreshed != null)
                     {
-                        var productRefreshed = await _productService.GetProductByIdAsync(_product.Id);
-                        if (productRefreshed != null)
-                        {
-                            _product = productRefreshed;
-                            Application.Current.Dispatcher.Invoke(() =>
-                            {
-                                UpdateButtonDisplay();
-                                ProductSelected?.Invoke(this, _product);
-                            });
-                        }
+                        _product = productRefreshed;
+                        UpdateButtonDisplay();
+                        ProductSelected?.Invoke(this, _product);
                     }
-                    catch (Exception ex)
-                    {
-                        _logService?.LogError("Ürün güncellenirken hata: " + ex.Message);
-                    }
-                });
+                }
+                catch (Exception ex)
+                {
+                    _logService?.LogError("Ürün güncellenirken hata: " + ex.Message);
+                }
             }
         }
 
@@ -176,21 +171,30 @@ namespace BoruSatisProgrami.Controls
         /// </summary>
         private async void SelectProduct_Click(object sender, RoutedEventArgs e)
         {
-            var productSelectWindow = new ProductSelectWindow(_productService, _logService);
-            productSelectWindow.Owner = Window.GetWindow(this);
-            if (productSelectWindow.ShowDialog() == true && productSelectWindow.SelectedProduct != null)
+            try
             {
-                _product = productSelectWindow.SelectedProduct;
-                var config = new QuickSaleButtonConfig
+                var productSelectWindow = new ProductSelectWindow(_productService, _logService);
+                productSelectWindow.Owner = Window.GetWindow(this);
+                if (productSelectWindow.ShowDialog() == true && productSelectWindow.SelectedProduct != null)
                 {
-                    Position = _position,
-                    ProductId = _product.Id,
-                    CustomName = _customName,
-                    ShowPrice = _showPrice,
-                    ShowStock = _showStock
-                };
-                await _buttonService.SaveButtonConfigAsync(config);
-                UpdateButtonDisplay();
+                    var config = new QuickSaleButtonConfig
+                    {
+                        Position = _position,
+                        ProductId = productSelectWindow.SelectedProduct.Id,
+                        CustomName = _customName,
+                        ShowPrice = _showPrice,
+                        ShowStock = _showStock
+                    };
+                    // The tile takes the product only once its config is saved.
+                    await _buttonService.SaveButtonConfigAsync(config);
+                    _product = productSelectWindow.SelectedProduct;
+                    UpdateButtonDisplay();
+                }
+            }
+            catch (Exception ex)
+            {
+                _logService?.LogError($"Ürün seçilirken hata oluştu: {ex.Message}");
+                MessageBox.Show("Ürün seçilirken bir hata oluştu!", "Hata", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -278,8 +282,9 @@ namespace BoruSatisProgrami.Controls
 
         private void RemoveIcon_Click(object sender, RoutedEventArgs e)
         {
-            EmptyIcon.Visibility = Visibility.Collapsed;
+            // Collapsed after the redraw, which would show the icon again on an empty tile.
             UpdateButtonDisplay();
+            EmptyIcon.Visibility = Visibility.Collapsed;
         }
 
         private void ColorSelect_Click(object sender, RoutedEventArgs e)
