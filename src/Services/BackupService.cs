@@ -128,12 +128,12 @@ namespace BoruSatisProgrami.Services
                             // First run is the next local midnight; e.g. at 22:30 the due time is
                             // 1 h 30 min, then every 24 h after that.
                             var firstRun = new DateTime(now.Year, now.Month, now.Day, 0, 0, 0).AddDays(1);
-                            var timeSpan = firstRun - now;
+                            var dueTime = firstRun - now;
 
                             _backupTimer = new Timer(
                                 async _ => await RunDailyBackup(),
                                 null,
-                                timeSpan,
+                                dueTime,
                                 TimeSpan.FromHours(24)  // Her 24 saatte bir çalış
                             );
 

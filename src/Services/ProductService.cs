@@ -12,13 +12,13 @@ namespace BoruSatisProgrami.Services
     {
         private readonly AppDbContext _context;
         private readonly ILogService _logService;
-        private readonly string _connectionString;
+        private readonly string _databasePath;
 
-        public ProductService(AppDbContext context, ILogService logService, string connectionString)
+        public ProductService(AppDbContext context, ILogService logService, string databasePath)
         {
             _context = context;
             _logService = logService;
-            _connectionString = connectionString;
+            _databasePath = databasePath;
         }
 
         /// <summary>
