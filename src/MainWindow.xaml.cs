@@ -435,12 +435,11 @@ namespace BoruSatisProgrami
             var existingItem = _cartItems.FirstOrDefault(item => item.Product.Id == product.Id);
             decimal unitPrice = product.SalePriceTL;
 
-            ISettingsService settingsService = _settingsService;
-            if (settingsService != null)
+            if (_settingsService != null)
             {
                 // .Result blocks the UI thread until the settings call completes, unlike the
                 // awaited call in the barcode handler.
-                var (isRoundingEnabled, roundingType) = settingsService.GetRoundingSettingsAsync().Result;
+                var (isRoundingEnabled, roundingType) = _settingsService.GetRoundingSettingsAsync().Result;
                 
                 if (isRoundingEnabled)
                 {

@@ -78,8 +78,7 @@ namespace BoruSatisProgrami.Controls
                 var config = await _buttonService.GetButtonConfigAsync(_position);
                 if (config?.ProductId != null)
                 {
-                    var product = await _productService.GetProductByIdAsync(config.ProductId.Value);
-                    _product = product;
+                    _product = await _productService.GetProductByIdAsync(config.ProductId.Value);
                     _customName = config.CustomName;
                     _showPrice = config.ShowPrice;
                     _showStock = config.ShowStock;

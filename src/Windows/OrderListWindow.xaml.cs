@@ -57,8 +57,7 @@ namespace BoruSatisProgrami.Windows
         {
             try
             {
-                var selectedItem = OrdersDataGrid.SelectedItem;
-                if (selectedItem is Product product)
+                if (OrdersDataGrid.SelectedItem is Product product)
                 {
                     // The stock window returns the entered quantity, and it is applied only when
                     // the dialog returns true.
@@ -92,8 +91,7 @@ namespace BoruSatisProgrami.Windows
 
         private void OrdersDataGrid_ContextMenuOpening(object sender, ContextMenuEventArgs e)
         {
-            var selectedItem = OrdersDataGrid.SelectedItem;
-            if (selectedItem is Product product)
+            if (OrdersDataGrid.SelectedItem is Product product)
             {
                 var contextMenu = new ContextMenu();
 
